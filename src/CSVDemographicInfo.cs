@@ -77,6 +77,7 @@ namespace BRASATEC.Data.IO {
         /// <summary>
         /// Gets or sets the demographics file.
         /// </summary>
+        [XmlIgnore]
         public string DemographicsFile {
             get { return this.strDemographicFile; }
             set {
