@@ -69,11 +69,16 @@ namespace BRASATEC.Data.IO {
         StreamWriter writer;
         CultureInfo culture;
         string separator;
+        /// <summary>
+        /// The characters that make a field need quotes: the separator, a quote and line breaks.
+        /// </summary>
+        char[] quoted;
 
         CSVFileWriter(StreamWriter writer, CultureInfo locale) {
             this.writer = writer;
             this.culture = locale ?? CultureInfo.CurrentCulture;
             this.separator = CSVFile.GetSeparator(locale).ToString();
+            this.quoted = new char[] { separator[0], '"', '\r', '\n' };
         }
 
         /// <summary>
@@ -101,7 +106,7 @@ namespace BRASATEC.Data.IO {
         string Quote(string field) {
             if(field == null)
                 return string.Empty;
-            if(field.IndexOfAny(new char[] { separator[0], '"', '\r', '\n' }) < 0)
+            if(field.IndexOfAny(quoted) < 0)
                 return field;
             return "\"" + field.Replace("\"", "\"\"") + "\"";
         }
