@@ -264,22 +264,24 @@ namespace BRASATEC.Data.IO {
         /// <returns>The variable labels.</returns>
         public static string[] GetVariableLabels(string strFile, CultureInfo locale) {
             // Reads only the first row. The first column is the respondent id and is left out of
-            // the result in both branches.
+            // the result in both branches. An empty file has no row and so no labels.
             string[] astrLabels = CSVFileReader.GetFirstRow(strFile, locale);
             bool bHasLabels = false;
             if(astrLabels != null) {
-                foreach(string strLabel in astrLabels) {
-                    double d = 0;
-                    // The row counts as labels when any non-blank cell, the id cell included,
-                    // fails to parse as a double. TryParse here uses the current thread culture,
-                    // not the locale argument. For example, 'ID,Age,Region' gives Age and Region,
-                    // while '101,34,2' gives Variable1 and Variable2.
-                    if(strLabel.Trim().Length > 0 && !double.TryParse(strLabel, out d)) {
-                        bHasLabels = true;
+                bHasLabels = true;
+                foreach(string strLabel in astrLabels.Skip(1)) {
+                    // As in BuildDemographicInfo, the row counts as labels only when each cell
+                    // after the id is non-blank and not a number in the given locale. For example,
+                    // 'ID,Age,Region' gives Age and Region, while '101,34,2' or 'R1,34,North'
+                    // gives Variable1 and Variable2.
+                    if(strLabel.Trim().Length == 0 || strLabel.IsNumber(locale)) {
+                        bHasLabels = false;
                         break;
                     }
                 }
             }
+            else
+                return new string[0];
 
             // The result is one shorter than the row because the id column is dropped.
             string[] astrReturn = new string[astrLabels.Length - 1];

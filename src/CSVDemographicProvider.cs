@@ -24,8 +24,8 @@ namespace BRASATEC.Data.IO {
         /// Construct a CSVDemographicProvider without a file (for serialization)
         /// </summary>
         CSVDemographicProvider() {
-            // The variable list stays null until a factory assigns it, and CreateNew leaves it
-            // null when given no variables.
+            // The variable list starts empty, and CreateNew keeps it empty when given no
+            // variables.
             this.DemographicsFile = string.Empty;
             this.RespondentIDLabel = "Respondent";
         }
@@ -311,7 +311,7 @@ namespace BRASATEC.Data.IO {
         /// The ordered variable definitions. Their labels are the keys in each respondent's map and
         /// set the column order in Save.
         /// </summary>
-        List<DemographicVariable> variables;
+        List<DemographicVariable> variables = new List<DemographicVariable>();
         Dictionary<string, Dictionary<string, string>> respondents =
             new Dictionary<string, Dictionary<string, string>>();
         /// <summary>

@@ -63,6 +63,7 @@ namespace BRASATEC.Data.IO.Tests {
         public void GetVariableLabelsFromHeaderOrNumericRow() {
             Assert.Equal(new[] { "Age", "Region" }, CSVDemographicFile.GetVariableLabels(Write("a.csv", Header), Invariant));
             Assert.Equal(new[] { "Variable1", "Variable2" }, CSVDemographicFile.GetVariableLabels(Write("b.csv", "101,34,2\n"), Invariant));
+            Assert.Empty(CSVDemographicFile.GetVariableLabels(Write("c.csv", ""), Invariant));
         }
 
         [Fact]

@@ -36,6 +36,11 @@ namespace BRASATEC.Data.IO.Tests {
             provider.Save();
 
             Assert.Equal(new[] { "Respondent,Age,Region", "7,34," }, File.ReadAllLines(path));
+
+            provider = CSVDemographicProvider.CreateNew(path, Invariant, null);
+            provider.AddVariable(DemographicVariable.Create(VariableDataType.Text, "Note", null));
+            provider.Save();
+            Assert.Equal(new[] { "Respondent,Note" }, File.ReadAllLines(path));
         }
 
         [Fact]
