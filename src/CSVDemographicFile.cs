@@ -77,13 +77,13 @@ namespace BRASATEC.Data.IO {
         /// Gets the label of the RespondentID column.  When calling Create, the user may
         /// supply different labels.
         /// </summary>
-        public string RespondentColumnLabel { get { return strResponentLabel; } }
+        public string RespondentColumnLabel { get { return strRespondentLabel; } }
 
         /// <summary>
         /// The respondent column label keeps its default unless a header row supplies one.
         /// lstLabels is replaced during a header read and is filled with defaults otherwise.
         /// </summary>
-        string strFileName = string.Empty, strResponentLabel = "Respondent";
+        string strFileName = string.Empty, strRespondentLabel = "Respondent";
         List<string> lstLabels = new List<string>();
         /// <summary>
         /// Keyed by the first column's text, so each id may appear only once; Dictionary.Add in the
@@ -140,7 +140,7 @@ namespace BRASATEC.Data.IO {
                     // stays as data and only its width is used to make default labels.
                     if(headerrow) {
                         // Set header labels
-                        strResponentLabel = fields.First();
+                        strRespondentLabel = fields.First();
                         lstLabels = fields.Subset(1).ToList();
 
                         iLine++;
