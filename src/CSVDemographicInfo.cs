@@ -140,10 +140,9 @@ namespace BRASATEC.Data.IO {
         /// Sets the object as dirty.
         /// </summary>
         public void SetDirty() {
-            bool bDirty = true;
             // Sets the flag and raises DirtyChanged with Dirty on every call, not only when the
             // flag was previously clear.
-            bIsDirty |= bDirty;
+            bIsDirty = true;
 
             if(this.eventDirtyChanged != null)
                 this.eventDirtyChanged(this, bIsDirty ? DirtyEventArgs.Dirty : DirtyEventArgs.NotDirty);
