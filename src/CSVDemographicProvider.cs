@@ -16,7 +16,7 @@ using System.Linq;
 
 namespace BRASATEC.Data.IO {
     /// <summary>
-    /// The CSVDemographicReader implements <see cref="IDemographicProvider"/> and supports
+    /// The CSVDemographicProvider implements <see cref="IDemographicProvider"/> and supports
     /// reading demographic data from .csv type files.
     /// </summary>
     public class CSVDemographicProvider : IDemographicFileProvider, IDemographicProvider, IDemographicVariableInfo {
